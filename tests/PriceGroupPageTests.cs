@@ -1,0 +1,83 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test sets up the database the site reads, then drives the served page over HTTP as a browser would.
+public class PriceGroupPageTests
+{
+    const string Url = "http://127.0.0.1:8080/Preferences/listNewProductGroupPrice.aspx";
+    const string NoError = "<span id=\"lbError\"></span>";
+    const string Prices = "INSERT INTO salemode VALUES (1,0),(2,0); INSERT INTO products VALUES (1,0),(2,0);"
+        + " INSERT INTO productprice VALUES (1,1,10,1,1,NULL,0,0,CURDATE()-INTERVAL 1 DAY,CURDATE()+INTERVAL 1 DAY),"
+        + " (2,1,12,1,2,NULL,0,0,CURDATE()-INTERVAL 1 DAY,CURDATE()+INTERVAL 1 DAY),"
+        + " (3,2,20,1,1,NULL,0,0,CURDATE()-INTERVAL 1 DAY,CURDATE()+INTERVAL 1 DAY),"
+        + " (4,2,99,1,1,NULL,0,0,CURDATE()-INTERVAL 9 DAY,CURDATE()-INTERVAL 1 DAY);";
+    const string GroupData = "SELECT CONCAT_WS(' ',PriceGroupDateID,ProductID,SaleMode,ProductPrice) FROM productpricegroupdata WHERE PriceGroupID={0} ORDER BY PriceGroupDateID,SaleMode,ProductID";
+
+    static readonly string ConnectionString = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "../../../../src/Web/web.config"))
+        .Descendants("add").First().Attribute("connectionString")!.Value;
+
+    readonly HttpClient web = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+
+    public PriceGroupPageTests()
+    {
+        Sql("DELETE FROM salemode; DELETE FROM products; DELETE FROM productprice; DELETE FROM productpricegroup;"
+            + " DELETE FROM productpricegroupdate; DELETE FROM productpricegroupdata; DELETE FROM productpricegroupshop;");
+        Setting("2");
+    }
+
+    static void Sql(string text)
+    {
+        using var conn = new MySqlConnection(ConnectionString);
+        conn.Open();
+        new MySqlCommand(text, conn).ExecuteNonQuery();
+    }
+
+    static void Setting(string value) => Sql("UPDATE ProgramPropertyValue SET PropertyValue='" + value + "' WHERE ProgramTypeID=2 AND PropertyID=14 AND KeyID=1");
+
+    // The first column of each row, joined with '|'.
+    static string Rows(string query)
+    {
+        using var conn = new MySqlConnection(ConnectionString);
+        conn.Open();
+        using var reader = new MySqlCommand(query, conn).ExecuteReader();
+        var rows = new List<string>();
+        while (reader.Read()) rows.Add(Convert.ToString(reader[0])!);
+        return string.Join("|", rows);
+    }
+
+    string Get(string query = "") => web.GetStringAsync(Url + query).Result;
+
+    // Posts the page back with its hidden fields and the given controls' values, as a click on a button does.
+    HttpResponseMessage PostBack(string query, string page, params string[] fields)
+    {
+        var form = Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"")
+            .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+        for (int i = 0; i < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+        return web.PostAsync(Url + query, new FormUrlEncodedContent(form)).Result;
+    }
+
+    string Click(string query, string page, params string[] fields) => PostBack(query, page, fields).Content.ReadAsStringAsync().Result;
+
+    [Fact]
+    public void ListsNonDeletedGroupsOnlyWhenTheFeatureIsOpen()
+    {
+        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0),(2,'Closed',1),(3,'Wholesale',0)");
+
+        string page = Get();
+        Assert.Contains("<td align='left'>Retail</td>", page);
+        Assert.Contains("<td align='left'>Wholesale</td>", page);
+        Assert.DoesNotContain("Closed", page);
+        Assert.Matches("value=\"-1\">Product Price</option>\\s*<option value=\"1\">Retail</option>\\s*<option value=\"3\">Wholesale</option>", page);
+        Assert.Contains(NoError, page);
+
+        Setting("0");
+        page = Get();
+        Assert.Contains("This feature is not open.", page);
+        Assert.DoesNotContain("txtPriceGroupName", page);
+    }
+}
