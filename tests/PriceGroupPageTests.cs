@@ -80,4 +80,47 @@ public class PriceGroupPageTests
         Assert.Contains("This feature is not open.", page);
         Assert.DoesNotContain("txtPriceGroupName", page);
     }
+
+    [Fact]
+    public void AddFromProductPriceCopiesEachCurrentPriceInItsSaleMode()
+    {
+        Sql(Prices);
+        string page = Get();
+
+        Assert.Contains("alert('Please insert Product Price Group Name')", Click("", page, "txtPriceGroupName", "", "btnAdd", "Add"));
+        Assert.Equal("0", Rows("SELECT COUNT(*) FROM productpricegroup"));
+
+        page = Click("", page, "txtPriceGroupName", "Retail", "btnAdd", "Add");
+        Assert.Contains("alert('Add data success.')", page);
+        Assert.Contains(NoError, page);
+        Assert.Equal("1 Retail 0", Rows("SELECT CONCAT_WS(' ',PriceGroupID,PriceGroupName,Deleted) FROM productpricegroup"));
+        Assert.Equal("0 1 1 10.00|0 2 1 20.00|0 1 2 12.00", Rows(string.Format(GroupData, 1)));
+    }
+
+    [Fact]
+    public void AddWithPricePeriodsCopiesEachPeriodAndEachPriceInItsSaleMode()
+    {
+        Sql(Prices + " INSERT INTO productpricegroup VALUES (1,'Retail',0);"
+            + " INSERT INTO productpricegroupdate VALUES (1,1,'2026-01-01','2026-06-30',0),(2,1,'2026-07-01','2026-12-31',0);");
+
+        string page = Click("", Get(), "txtPriceGroupName", "Wholesale", "ddListBaseOn", "-1", "btnAdd", "Add");
+        Assert.Contains("alert('Add data success.')", page);
+        Assert.Contains(NoError, page);
+        Assert.Equal("1 2026-01-01 2026-06-30 0|2 2026-07-01 2026-12-31 0",
+            Rows("SELECT CONCAT_WS(' ',PriceGroupDateID,FromDate,ToDate,Deleted) FROM productpricegroupdate WHERE PriceGroupID=2 ORDER BY PriceGroupDateID"));
+        Assert.Equal("1 1 1 10.00|1 2 1 20.00|1 1 2 12.00|2 1 1 10.00|2 2 1 20.00|2 1 2 12.00", Rows(string.Format(GroupData, 2)));
+    }
+
+    [Fact]
+    public void AddBasedOnAnotherGroupCopiesItsRows()
+    {
+        Sql(Prices + " INSERT INTO productpricegroup VALUES (1,'Retail',0);"
+            + " INSERT INTO productpricegroupdata VALUES (0,1,1,1,15,1,1,NULL,0,0),(0,1,2,2,25,1,2,NULL,0,0);");
+
+        string page = Click("", Get(), "txtPriceGroupName", "Copy", "ddListBaseOn", "1", "btnAdd", "Add");
+        Assert.Contains("alert('Add data success.')", page);
+        Assert.Contains(NoError, page);
+        Assert.Equal("0 1 1 15.00|0 2 2 25.00", Rows(string.Format(GroupData, 2)));
+        Assert.Equal("1|2|3|4", Rows("SELECT ProductPriceID FROM productpricegroupdata ORDER BY ProductPriceID"));
+    }
 }

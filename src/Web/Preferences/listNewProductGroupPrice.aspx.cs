@@ -291,7 +291,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
                             {
                                 sbSqlInsert.Append("\r\n ,");
                             }
-                            sbSqlInsert.Append("(" + rsPriceGroupDate.Rows[j]["PriceGroupDateID"].ToString() + "," + id + "," + maxPriceGroupData + "," + rs.Rows[k]["ProductID"].ToString() + "," + (rs.Rows[k]["ProductPrice"].ToString() == "" ? "NULL" : rs.Rows[k]["ProductPrice"].ToString()) + "," + "1" + "," + "1" + "," + "NULL" + "," + "0" + "," + "0" + ");");
+                            sbSqlInsert.Append("(" + rsPriceGroupDate.Rows[j]["PriceGroupDateID"].ToString() + "," + id + "," + maxPriceGroupData + "," + rs.Rows[k]["ProductID"].ToString() + "," + (rs.Rows[k]["ProductPrice"].ToString() == "" ? "NULL" : rs.Rows[k]["ProductPrice"].ToString()) + "," + "1" + "," + rs.Rows[k]["SaleMode"].ToString() + "," + "NULL" + "," + "0" + "," + "0" + ")");
 
                             if ((k != 0 && (k % 1000) == 999) || k == (rs.Rows.Count - 1))
                             {
@@ -301,7 +301,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
                         }
                         //=================== Pack Date ===================//	
                         sbSqlInsertPack.Append("\r\n INSERT INTO productpricegroupdate(PriceGroupDateID,PriceGroupID,FromDate,ToDate,Deleted)");
-                        sbSqlInsertPack.Append("\r\n VALUES(" + rsPriceGroupDate.Rows[j]["PriceGroupDateID"].ToString() + "," + id + ",'" + Convert.ToDateTime(rsPriceGroupDate.Rows[j]["FromDate"]).ToString("yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB")) + "','" + Convert.ToDateTime(rsPriceGroupDate.Rows[j]["ToDate"]).ToString("yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB")) + "',0)");
+                        sbSqlInsertPack.Append("\r\n VALUES(" + rsPriceGroupDate.Rows[j]["PriceGroupDateID"].ToString() + "," + id + ",'" + Convert.ToDateTime(rsPriceGroupDate.Rows[j]["FromDate"]).ToString("yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB")) + "','" + Convert.ToDateTime(rsPriceGroupDate.Rows[j]["ToDate"]).ToString("yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB")) + "',0);");
                     }
 
                     //=================== Date ===================//
