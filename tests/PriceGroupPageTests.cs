@@ -123,4 +123,70 @@ public class PriceGroupPageTests
         Assert.Equal("0 1 1 15.00|0 2 2 25.00", Rows(string.Format(GroupData, 2)));
         Assert.Equal("1|2|3|4", Rows("SELECT ProductPriceID FROM productpricegroupdata ORDER BY ProductPriceID"));
     }
+
+    [Fact]
+    public void EditSavesTheNameAsTypedAndRefusesAnEmptyOne()
+    {
+        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0)");
+
+        string page = Get("?edit=1");
+        Assert.Contains("value=\"Retail\" name=\"txtPriceGroupName\"", page);
+        Assert.Contains("name=\"btnEdit\"", page);
+        Assert.Contains("name=\"btnCancel\"", page);
+        Assert.DoesNotContain("name=\"btnAdd\"", page);
+        Assert.Matches("<select name=\"ddListBaseOn\"[^>]*disabled", page);
+
+        Assert.Contains("alert('Please insert Product Price Group Name')", Click("?edit=1", page, "txtPriceGroupName", "", "btnEdit", "Edit"));
+        Assert.Equal("Retail", Rows("SELECT PriceGroupName FROM productpricegroup"));
+
+        string edited = Click("?edit=1", page, "txtPriceGroupName", "Joe's", "btnEdit", "Edit");
+        Assert.Contains("alert('Edit success.')", edited);
+        Assert.Contains(NoError, edited);
+        Assert.Equal("Joe's", Rows("SELECT PriceGroupName FROM productpricegroup"));
+    }
+
+    [Fact]
+    public void DeleteMarksTheGroupDeletedAndRemovesItsShops()
+    {
+        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0),(2,'Wholesale',0); INSERT INTO productpricegroupshop VALUES (1),(1),(2)");
+
+        string page = Get("?del=1");
+        Assert.Contains("alert('Delete Success.')", page);
+        Assert.Contains(NoError, page);
+        Assert.DoesNotContain("Retail", page);
+        Assert.Equal("1 1|2 0", Rows("SELECT CONCAT_WS(' ',PriceGroupID,Deleted) FROM productpricegroup ORDER BY PriceGroupID"));
+        Assert.Equal("2", Rows("SELECT PriceGroupID FROM productpricegroupshop"));
+    }
+
+    [Fact]
+    public void AddMissingSaleModesCopiesSaleModeOneRowsWhereTheSettingAllowsIt()
+    {
+        Sql("INSERT INTO salemode VALUES (1,0),(2,0),(3,0); INSERT INTO productpricegroup VALUES (1,'Retail',0),(2,'Wholesale',0);"
+            + " INSERT INTO productpricegroupdata VALUES (0,1,1,1,10,1,1,NULL,0,0),(0,1,2,2,20,1,1,NULL,0,0),(0,1,3,1,12,1,2,NULL,0,0),"
+            + " (0,2,4,1,30,1,1,NULL,0,0),(0,2,5,1,31,1,2,NULL,0,0),(0,2,6,1,32,1,3,NULL,0,0);");
+
+        Setting("1");
+        Assert.DoesNotContain("name=\"btnSaleMode\"", Get());
+        Setting("2");
+        string page = Get();
+        Assert.Contains("name=\"btnSaleMode\"", page);
+
+        page = Click("", page, "btnSaleMode", "Add new sale mode");
+        Assert.Contains("alert('Add new sale mode success.')", page);
+        Assert.Contains(NoError, page);
+        Assert.Equal("0 1 1 10.00|0 2 1 20.00|0 1 2 12.00|0 1 3 10.00|0 2 3 20.00", Rows(string.Format(GroupData, 1)));
+        Assert.Equal("0 1 1 30.00|0 1 2 31.00|0 1 3 32.00", Rows(string.Format(GroupData, 2)));
+        Assert.Equal("7|8", Rows("SELECT ProductPriceID FROM productpricegroupdata WHERE ProductPriceID > 6 ORDER BY ProductPriceID"));
+        Assert.DoesNotContain("name=\"btnSaleMode\"", Get());
+    }
+
+    [Fact]
+    public void CancelGoesBackToTheList()
+    {
+        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0)");
+
+        var answer = PostBack("?edit=1", Get("?edit=1"), "txtPriceGroupName", "Retail", "btnCancel", "Cancel");
+        Assert.Equal(HttpStatusCode.Found, answer.StatusCode);
+        Assert.EndsWith("/Preferences/listNewProductGroupPrice.aspx", answer.Headers.Location!.ToString());
+    }
 }
