@@ -15,7 +15,7 @@ start() {
     dotnet build src/POSMySQL -nologo -v q
     fastcgi-mono-server4 /applications=/:"$root/src/Web" /socket=tcp:127.0.0.1:9000 > .run/mono.log 2>&1 &
     echo $! > .run/mono.pid
-    nginx -p "$root/" -c conf/nginx.conf &
+    nginx -p "$root/" -c conf/nginx.conf > /dev/null &
     for _ in $(seq 120); do
         curl -sf -o /dev/null "$url" && { echo "$url"; return; }
         sleep 1
