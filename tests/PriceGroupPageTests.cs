@@ -66,10 +66,11 @@ public class PriceGroupPageTests
     [Fact]
     public void ListsNonDeletedGroupsOnlyWhenTheFeatureIsOpen()
     {
-        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0),(2,'Closed',1),(3,'Wholesale',0)");
+        Sql("INSERT INTO productpricegroup VALUES (1,'Retail',0),(2,'Closed',1),(3,'Wholesale',0),(4,'<b>A&B</b>',0)");
 
         string page = Get();
         Assert.Contains("<td align='left'>Retail</td>", page);
+        Assert.Contains("<td align='left'>&lt;b&gt;A&amp;B&lt;/b&gt;</td>", page);
         Assert.Contains("<td align='left'>Wholesale</td>", page);
         Assert.DoesNotContain("Closed", page);
         Assert.Matches("value=\"-1\">Product Price</option>\\s*<option value=\"1\">Retail</option>\\s*<option value=\"3\">Wholesale</option>", page);
@@ -109,6 +110,10 @@ public class PriceGroupPageTests
         Assert.Equal("1 2026-01-01 2026-06-30 0|2 2026-07-01 2026-12-31 0",
             Rows("SELECT CONCAT_WS(' ',PriceGroupDateID,FromDate,ToDate,Deleted) FROM productpricegroupdate WHERE PriceGroupID=2 ORDER BY PriceGroupDateID"));
         Assert.Equal("1 1 1 10.00|1 2 1 20.00|1 1 2 12.00|2 1 1 10.00|2 2 1 20.00|2 1 2 12.00", Rows(string.Format(GroupData, 2)));
+
+        // Based on a group, each period gets that group's rows of the same period only.
+        Assert.Contains(NoError, Click("", Get(), "txtPriceGroupName", "Copy", "ddListBaseOn", "2", "btnAdd", "Add"));
+        Assert.Equal(Rows(string.Format(GroupData, 2)), Rows(string.Format(GroupData, 3)));
     }
 
     [Fact]

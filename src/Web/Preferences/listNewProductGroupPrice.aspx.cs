@@ -276,6 +276,12 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
 
                     for (int j = 0; j < rsPriceGroupDate.Rows.Count; j++)
                     {
+                        if (baseOn != "-1")
+                        {
+                            qry = "SELECT * FROM productpricegroupdata WHERE PriceGroupID = " + baseOn + " AND PriceGroupDateID = " + rsPriceGroupDate.Rows[j]["PriceGroupDateID"].ToString();
+                            rs = db.List(qry, conn);
+                        }
+
                         for (int k = 0; k < rs.Rows.Count; k++)
                         {
                             maxPriceGroupData++;
@@ -600,7 +606,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
                 {
                     result += "<tr>";
                     result += "<td align='center' style='padding-left:10px;'>" + rs.Rows[i]["PriceGroupID"].ToString() + "</td>";
-                    result += "<td align='left'>" + rs.Rows[i]["PriceGroupName"].ToString() + "</td>";
+                    result += "<td align='left'>" + Server.HtmlEncode(rs.Rows[i]["PriceGroupName"].ToString()) + "</td>";
                     result += "<td align='center' style='padding-left:10px;'><a href='addNewProductGroupPriceShopLink.aspx?id=" + rs.Rows[i]["PriceGroupID"].ToString() + "'>Set Branch</a></td>";
                     result += "<td align='center' style='padding-left:10px;'><a href='listNewProductGroupPrice.aspx?edit=" + rs.Rows[i]["PriceGroupID"].ToString() + "'>Edit</a></td>";
                     result += "<td align='center' style='padding-left:10px;'><a href='listNewProductGroupPrice.aspx?del=" + rs.Rows[i]["PriceGroupID"].ToString() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</a></td>";
