@@ -71,7 +71,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
 
                     if (Request.QueryString.Get("del") != null)
                     {
-                        id = Request.QueryString.Get("del").ToString();
+                        id = Request.QueryString.Get("del");
                         deleteProductPriceGroupData(id);
                     }
 
@@ -87,7 +87,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
 
                             ddListBaseOn.Enabled = false;
 
-                            id = Request.QueryString.Get("edit").ToString();
+                            id = Request.QueryString.Get("edit");
                             rs = getProductPriceGroupData(id);
                             setProductPriceGroup(rs);
                         }
@@ -405,7 +405,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
             {
                 if (Request.QueryString.Get("edit") != null)
                 {
-                    id = Request.QueryString.Get("edit").ToString();
+                    id = Request.QueryString.Get("edit");
 
                     int idValue;
                     if (int.TryParse(id, out idValue))
@@ -475,8 +475,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
                 sbSqlInsert = new StringBuilder();
 
                 //================ Check data ในแต่ละ Group SaleMode ว่ามี SaleMode ที่ไม่เท่ากับ Default หรือไม่ 
-                string splitTxt = rsDataGroupSaleMode.Rows[i]["Group_Mode"].ToString();
-                split = splitTxt.Split(',');
+                split = rsDataGroupSaleMode.Rows[i]["Group_Mode"].ToString().Split(',');
 
                 filter = "";
 
@@ -487,7 +486,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
                         filter += " AND ";
                     }
 
-                    filter += "SaleModeID <> " + split[j].ToString();
+                    filter += "SaleModeID <> " + split[j];
                 }
                 rsCheckSaleMode = rs.Select(filter);
                 //====================================================================================== Check data ในแต่ละ Group SaleMode ว่ามี SaleMode ที่ไม่เท่ากับ Default หรือไม่ 
