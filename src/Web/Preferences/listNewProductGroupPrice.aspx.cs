@@ -585,7 +585,7 @@ public partial class Preferences_listNewProductGroupPrice : System.Web.UI.Page
             }
 
             result += "<table>";
-            result += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: #507093;font-weight: bold; height: 40px;'>";
+            result += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: " + columnHeaderColor + ";font-weight: bold; height: 40px;'>";
             result += "<th align='center' style='min-width: 60px;'>#</th>";
             result += "<th align='center' style='min-width: 150px;'>Price Group Name</th>";
             result += "<th align='center' style='min-width: 80px;'>Set Branch</th>";
